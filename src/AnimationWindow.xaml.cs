@@ -38,10 +38,13 @@ namespace SYROFEN.Editor
 
         void OnAnimationTicks(object sender, EventArgs e)
         {
-            double currentTime = Double.Parse(CurrentTimeTextBox.Text);
+            // Invalid time text counts as 0, and the slider maximum holds the end time, which is 0
+            // for invalid text.
+            double currentTime = 0.0;
+            Double.TryParse(CurrentTimeTextBox.Text, out currentTime);
             currentTime += 0.01;
 
-            double endTime = Double.Parse(EndTimeTextBox.Text);
+            double endTime = TimelineSlider.Maximum;
             if (currentTime >= endTime)
             {
                 currentTime = endTime;
@@ -118,9 +121,9 @@ namespace SYROFEN.Editor
             double currentTime = 0.0;
             if (Double.TryParse(CurrentTimeTextBox.Text, out currentTime))
             {
-                // Double.Parse requires the end-time text to be numeric. An out-of-range time
+                // The slider maximum is the end time, 0 for invalid text. An out-of-range time
                 // resets to 0 rather than being clamped.
-                if (currentTime < 0 || currentTime > Double.Parse(EndTimeTextBox.Text))
+                if (currentTime < 0 || currentTime > TimelineSlider.Maximum)
                     currentTime = 0;
             }
 
@@ -209,7 +212,9 @@ namespace SYROFEN.Editor
 
                 Media3D.Vector3D step = Media3D.Vector3D.Subtract(new Media3D.Vector3D(anim2.X, anim2.Y, anim2.Z), new Media3D.Vector3D(anim1.X, anim1.Y, anim1.Z));
                 sceneNodes[iter] = Media3D.Vector3D.Add(new Media3D.Vector3D(anim1.X, anim1.Y, anim1.Z), Media3D.Vector3D.Multiply(passedTime, step));
-                (iter.Model3D.Transform as Media3D.Transform3DGroup).Children[4] = new Media3D.TranslateTransform3D(sceneNodes[iter]);
+                // Nodes without a model keep only the working position.
+                if (iter.Model3D != null)
+                    (iter.Model3D.Transform as Media3D.Transform3DGroup).Children[4] = new Media3D.TranslateTransform3D(sceneNodes[iter]);
             }
         }
 
@@ -237,7 +242,9 @@ namespace SYROFEN.Editor
             PauseButton_Click(null, null);
 
             SYROFEN.Common.KeyFrame kf = null;
-            double currentTime = Double.Parse(CurrentTimeTextBox.Text);
+            // Invalid time text counts as 0, the time whose positions the window then shows.
+            double currentTime = 0.0;
+            Double.TryParse(CurrentTimeTextBox.Text, out currentTime);
             ObservableCollection<SYROFEN.Common.KeyFrame> kfs = (ObservableCollection<SYROFEN.Common.KeyFrame>)KeyFrameListBox.ItemsSource;
 
             foreach (SYROFEN.Common.KeyFrame iter in kfs)
@@ -256,8 +263,11 @@ namespace SYROFEN.Editor
                 kf = new SYROFEN.Common.KeyFrame();
                 kf.TSec = currentTime;
 
-                // New frames are appended at the end, not inserted by time.
-                kfs.Add(kf);
+                // New frames are inserted in time order, which the searches rely on.
+                int pos = 0;
+                while (pos < kfs.Count && kfs[pos].TSec < currentTime)
+                    pos++;
+                kfs.Insert(pos, kf);
             }
 
             // Only nodes whose working position differs from their preceding keyed value are
@@ -267,7 +277,7 @@ namespace SYROFEN.Editor
                 SYROFEN.Common.KeyFrame kf1 = null; // current key frame (preceding current key frame).
 
                 int idx = 0;
-                // A newly appended frame has TSec equal to currentTime, so the strict < keeps it
+                // A newly inserted frame has TSec equal to currentTime, so the strict < keeps it
                 // out of this search.
                 for (idx = kfs.Count - 1; idx > 0; idx--)
                 {
@@ -290,9 +300,18 @@ namespace SYROFEN.Editor
                     isNewNode = true;
                 }
 
-                if (node.X != iter.Value.X || node.Y != iter.Value.Y || node.Z != iter.Value.Z)
+                // A node that this frame already holds is updated in place, so a frame never holds
+                // a node twice.
+                SYROFEN.Common.AnimationNode kfNode = GetAnimationNodeFromKeyFrame(kf, iter.Key.Name);
+                if (kfNode != null)
                 {
-                    SYROFEN.Common.AnimationNode kfNode = new SYROFEN.Common.AnimationNode();
+                    kfNode.X = iter.Value.X;
+                    kfNode.Y = iter.Value.Y;
+                    kfNode.Z = iter.Value.Z;
+                }
+                else if (node.X != iter.Value.X || node.Y != iter.Value.Y || node.Z != iter.Value.Z)
+                {
+                    kfNode = new SYROFEN.Common.AnimationNode();
                     kfNode.Target = iter.Key.Name;
                     kfNode.X = iter.Value.X;
                     kfNode.Y = iter.Value.Y;
@@ -301,8 +320,8 @@ namespace SYROFEN.Editor
                     kf.Nodes.Add(kfNode);
 
                     // A node keyed for the first time also gets its original Translation written
-                    // into kf1, giving interpolation a starting point.
-                    if (isNewNode)
+                    // into kf1, giving interpolation a starting point, unless kf1 is this frame.
+                    if (isNewNode && kf1 != kf)
                         kf1.Nodes.Add(node);
                 }
             }
@@ -471,7 +490,8 @@ namespace SYROFEN.Editor
             SceneNode node = SceneNodeTreeView.SelectedItem as SceneNode;
             // Only the working copy changes; Capture turns it into a key frame.
             sceneNodes[node] = newPos;
-            (node.Model3D.Transform as Media3D.Transform3DGroup).Children[4] = new Media3D.TranslateTransform3D(newPos);
+            if (node.Model3D != null)
+                (node.Model3D.Transform as Media3D.Transform3DGroup).Children[4] = new Media3D.TranslateTransform3D(newPos);
         }
     }
 }

@@ -1,4 +1,6 @@
+using System.Globalization;
 using System.Windows;
+using System.Windows.Markup;
 using SYROFEN.Editor.Common;
 
 namespace SYROFEN.Editor
@@ -10,6 +12,10 @@ namespace SYROFEN.Editor
     {
         private void Application_Startup(object sender, StartupEventArgs e)
         {
+            // Bindings format numbers in the elements' Language, en-US unless set, while the
+            // windows parse them in the current culture; this makes the two the same.
+            FrameworkElement.LanguageProperty.OverrideMetadata(typeof(FrameworkElement),
+                new FrameworkPropertyMetadata(XmlLanguage.GetLanguage(CultureInfo.CurrentCulture.IetfLanguageTag)));
             Core.Instance.PreviewWindowObject.Show();
         }
     }

@@ -19,7 +19,11 @@ namespace SYROFEN.Editor
 
         private void ApplyButton_Click(object sender, RoutedEventArgs e)
         {
-            // Closes the dialog, and ShowDialog then returns true.
+            // Closes the dialog, and ShowDialog then returns true. The dialog stays open until
+            // every number box holds a number.
+            if (!SceneNodeWindow.AreNumbers(TranslationXTextBox, TranslationYTextBox, TranslationZTextBox,
+                ScaleXTextBox, ScaleYTextBox, ScaleZTextBox, RotationXTextBox, RotationYTextBox, RotationZTextBox))
+                return;
             this.DialogResult = true;
         }
 
@@ -31,9 +35,15 @@ namespace SYROFEN.Editor
 
             if (result == true)
             {
-                // Assumes the chosen file lies under the application folder. The path is stored
+                // The chosen file must lie under the application folder. The path is stored
                 // relative to it with forward slashes, e.g. <app>\data\m.xaml becomes data/m.xaml.
-                string path = dlg.FileName.Substring(System.IO.Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName).Length + 1);
+                string baseFull = System.IO.Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName).TrimEnd('\\') + "\\";
+                if (!dlg.FileName.StartsWith(baseFull, StringComparison.OrdinalIgnoreCase))
+                {
+                    MessageBox.Show("The model file must be under the program's folder.", "Error", MessageBoxButton.OK, MessageBoxImage.Stop);
+                    return;
+                }
+                string path = dlg.FileName.Substring(baseFull.Length);
                 ModelFileTextBox.Text = path.Replace('\\', '/');
             }
         }

@@ -46,9 +46,11 @@ namespace SYROFEN.Editor
             if (node == null)
                 return;
 
-            // Edits reach the node only here, because the text boxes bind OneWay. Fields are
-            // written one at a time, so a non-numeric entry makes double.Parse throw after Name
-            // and ModelPath are already changed.
+            // Edits reach the node only here, because the text boxes bind OneWay. The numbers are
+            // checked first, so a non-numeric entry leaves the node as it was.
+            if (!AreNumbers(TranslationXTextBox, TranslationYTextBox, TranslationZTextBox,
+                ScaleXTextBox, ScaleYTextBox, ScaleZTextBox, RotationXTextBox, RotationYTextBox, RotationZTextBox))
+                return;
             node.Name = NameTextBox.Text;
             node.ModelPath = ModelFileTextBox.Text;
             Vector3D translation3d = new Vector3D();
@@ -108,8 +110,8 @@ namespace SYROFEN.Editor
 
             bool? result = window.ShowDialog();
 
-            // Nothing is added unless the dialog was closed with Apply. Numbers are parsed with
-            // the current culture and throw on invalid text before the node is attached.
+            // Nothing is added unless the dialog was closed with Apply, which accepts only numbers.
+            // They are parsed with the current culture.
             if (result.HasValue  && result.Value)
             {
                 SceneNode newNode = new SceneNode();
@@ -151,11 +153,35 @@ namespace SYROFEN.Editor
 
             if (result == true)
             {
-                // Assumes the file lies under the application folder. The path is kept relative to
-                // it, with forward slashes.
-                string path = dlg.FileName.Substring(System.IO.Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName).Length + 1);
+                // The file must lie under the application folder. The path is kept relative to it,
+                // with forward slashes.
+                string baseFull = System.IO.Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName).TrimEnd('\\') + "\\";
+                if (!dlg.FileName.StartsWith(baseFull, StringComparison.OrdinalIgnoreCase))
+                {
+                    MessageBox.Show("The model file must be under the program's folder.", "Error", MessageBoxButton.OK, MessageBoxImage.Stop);
+                    return;
+                }
+                string path = dlg.FileName.Substring(baseFull.Length);
                 ModelFileTextBox.Text = path.Replace('\\', '/');
             }
+        }
+
+        /// <summary>
+        /// Shows an error and returns false unless every box holds a number.
+        /// </summary>
+        internal static bool AreNumbers(params TextBox[] boxes)
+        {
+            double value;
+            foreach (TextBox box in boxes)
+            {
+                if (!double.TryParse(box.Text, out value))
+                {
+                    MessageBox.Show("Invalid number", "Error", MessageBoxButton.OK, MessageBoxImage.Stop);
+                    return false;
+                }
+            }
+
+            return true;
         }
     }
 }

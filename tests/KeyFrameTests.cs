@@ -37,12 +37,12 @@ namespace SYROFEN.Common.Tests
                 // Written as PreviewWindow.SaveAnimations writes them.
                 XElement node = new XElement("AnimationNode", new XAttribute("target", "Door"),
                     new XAttribute("x", 1.5), new XAttribute("y", -0.25), new XAttribute("z", 1234.5));
-                XElement ele = new XElement("KeyFrame", new XAttribute("tsec", 2.75.ToString("0.00")), node);
+                XElement ele = new XElement("KeyFrame", new XAttribute("tsec", 2.75.ToString("0.00", CultureInfo.InvariantCulture)), node);
 
                 KeyFrame kf = new KeyFrame();
                 kf.LoadNode(ele);
 
-                Assert.Equal("2,75", ele.Attribute("tsec").Value);
+                Assert.Equal("2.75", ele.Attribute("tsec").Value);
                 Assert.Equal(2.75, kf.TSec);
                 AnimationNode door = (AnimationNode)kf.Nodes[0];
                 Assert.Equal((1.5, -0.25, 1234.5), (door.X, door.Y, door.Z));

@@ -31,7 +31,7 @@ namespace SYROFEN.Editor.Common
         {
             ModelPath = ele.Attribute("model").Value;
             Name = ele.Attribute("name").Value;
-            // The vectors are written with the current culture, and parsed with it here.
+            // The vectors are written culture-invariant by XAttribute, and read back the same way.
             Scale = LoadVector(ele.Element("Scale"));
             Translation = LoadVector(ele.Element("Translate"));
             Rotation = LoadVector(ele.Element("Rotate"));
@@ -47,9 +47,7 @@ namespace SYROFEN.Editor.Common
 
         static Vector3D LoadVector(XElement ele)
         {
-            return new Vector3D(Double.Parse(ele.Attribute("x").Value),
-                Double.Parse(ele.Attribute("y").Value),
-                Double.Parse(ele.Attribute("z").Value));
+            return new Vector3D((double)ele.Attribute("x"), (double)ele.Attribute("y"), (double)ele.Attribute("z"));
         }
     }
 }

@@ -58,7 +58,16 @@ namespace SYROFEN.Editor.Visual
             {
                 Core.Instance.ScenePath = dlg.FileName;
 
-                Core.Instance.LoadScene();
+                try
+                {
+                    Core.Instance.LoadScene();
+                }
+                catch (Exception ex)
+                {
+                    // A file that is not a scene leaves the current scene as it was.
+                    MessageBox.Show("Could not open the scene: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Stop);
+                    return;
+                }
 
                 // Enabled only after LoadScene returns, so a load that throws leaves them off.
                 this.EditorMenu.IsEnabled = true;
@@ -76,10 +85,14 @@ namespace SYROFEN.Editor.Visual
             string modelFile = System.IO.Path.GetFullPath(baseDir + "\\" + node.ModelPath);
             if (!modelFile.StartsWith(baseFull, StringComparison.OrdinalIgnoreCase))
                 throw new UnauthorizedAccessException("Model path is outside the application folder: " + node.ModelPath);
-            var xamlStream = new FileStream(modelFile, FileMode.Open);
-            // The XAML root must be a ModelVisual3D, otherwise the cast throws.
-            node.Model3D = (ModelVisual3D)System.Windows.Markup.XamlReader.Load(xamlStream);
-            xamlStream.Close();
+            // A node without a model path, such as the root that File > New makes, gets an empty
+            // visual, which still carries its transform and children. The XAML root must be a
+            // ModelVisual3D, otherwise the cast throws; the file is closed either way.
+            if (String.IsNullOrEmpty(node.ModelPath))
+                node.Model3D = new ModelVisual3D();
+            else
+                using (var xamlStream = new FileStream(modelFile, FileMode.Open, FileAccess.Read))
+                    node.Model3D = (ModelVisual3D)System.Windows.Markup.XamlReader.Load(xamlStream);
 
             // Transform3DGroup applies its children in order: rotate about X, then Y, then Z, then
             // scale along the parent axes, then translate. E.g. scale (2,1,1) after a 90° Z
@@ -117,7 +130,15 @@ namespace SYROFEN.Editor.Visual
             while (ModelContainer.Children.Count > 3)
                 ModelContainer.Children.RemoveAt(ModelContainer.Children.Count - 1); //First three forms axis
 
-            PrepareSceneNode(Core.Instance.SceneData.Root, ModelContainer);
+            // A model that cannot be loaded is reported, and the scene data stays as it is.
+            try
+            {
+                PrepareSceneNode(Core.Instance.SceneData.Root, ModelContainer);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Could not load a model: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Stop);
+            }
         }
 
         public void SetOriginLineLength(double length)
@@ -186,9 +207,9 @@ namespace SYROFEN.Editor.Visual
                 foreach (KeyFrame frame in animationSet.Value)
                 {
                     XElement frameElement = new XElement("KeyFrame");
-                    // Key frame time is written with two decimals, e.g. 1.5 becomes 1.50, using
-                    // the current culture's separator.
-                    frameElement.Add(new XAttribute("tsec", frame.TSec.ToString("0.00")));
+                    // Key frame time is written with two decimals, e.g. 1.5 becomes 1.50, with a
+                    // decimal point on every machine.
+                    frameElement.Add(new XAttribute("tsec", frame.TSec.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)));
 
                     foreach (AnimationNode node in frame.Nodes)
                     {
@@ -213,23 +234,23 @@ namespace SYROFEN.Editor.Visual
             nodeElement.Add(new XAttribute("name", sceneNode.Name));
 
             XElement scaleElement = new XElement("Scale");
-            // Numbers use the current culture's format, the same culture double.Parse reads in the
-            // node windows.
-            scaleElement.Add(new XAttribute("x", sceneNode.Scale.X.ToString()));
-            scaleElement.Add(new XAttribute("y", sceneNode.Scale.Y.ToString()));
-            scaleElement.Add(new XAttribute("z", sceneNode.Scale.Z.ToString()));
+            // XAttribute writes the numbers culture-invariant, as it does the key frames' positions,
+            // so a file reads the same on every machine.
+            scaleElement.Add(new XAttribute("x", sceneNode.Scale.X));
+            scaleElement.Add(new XAttribute("y", sceneNode.Scale.Y));
+            scaleElement.Add(new XAttribute("z", sceneNode.Scale.Z));
             nodeElement.Add(scaleElement);
 
             XElement translateElement = new XElement("Translate");
-            translateElement.Add(new XAttribute("x", sceneNode.Translation.X.ToString()));
-            translateElement.Add(new XAttribute("y", sceneNode.Translation.Y.ToString()));
-            translateElement.Add(new XAttribute("z", sceneNode.Translation.Z.ToString()));
+            translateElement.Add(new XAttribute("x", sceneNode.Translation.X));
+            translateElement.Add(new XAttribute("y", sceneNode.Translation.Y));
+            translateElement.Add(new XAttribute("z", sceneNode.Translation.Z));
             nodeElement.Add(translateElement);
 
             XElement rotateElement = new XElement("Rotate");
-            rotateElement.Add(new XAttribute("x", sceneNode.Rotation.X.ToString()));
-            rotateElement.Add(new XAttribute("y", sceneNode.Rotation.Y.ToString()));
-            rotateElement.Add(new XAttribute("z", sceneNode.Rotation.Z.ToString()));
+            rotateElement.Add(new XAttribute("x", sceneNode.Rotation.X));
+            rotateElement.Add(new XAttribute("y", sceneNode.Rotation.Y));
+            rotateElement.Add(new XAttribute("z", sceneNode.Rotation.Z));
             nodeElement.Add(rotateElement);
 
             // Each child is written as a Child element under Children, recursing to the tree's

@@ -19,8 +19,9 @@ namespace SYROFEN.Common
 
         public void LoadNode(XElement ele)
         {
-            // The tsec attribute is required. It is parsed with the current culture.
-            TSec = Double.Parse(ele.Attribute("tsec").Value);
+            // The tsec attribute is required. It is written with a decimal point on every machine,
+            // and read back culture-invariant.
+            TSec = (double)ele.Attribute("tsec");
 
             foreach (XElement animNode in ele.Elements("AnimationNode"))
             {
