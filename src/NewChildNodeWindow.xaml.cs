@@ -37,14 +37,9 @@ namespace SYROFEN.Editor
             {
                 // The chosen file must lie under the application folder. The path is stored
                 // relative to it with forward slashes, e.g. <app>\data\m.xaml becomes data/m.xaml.
-                string baseFull = System.IO.Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName).TrimEnd('\\') + "\\";
-                if (!dlg.FileName.StartsWith(baseFull, StringComparison.OrdinalIgnoreCase))
-                {
-                    MessageBox.Show("The model file must be under the program's folder.", "Error", MessageBoxButton.OK, MessageBoxImage.Stop);
-                    return;
-                }
-                string path = dlg.FileName.Substring(baseFull.Length);
-                ModelFileTextBox.Text = path.Replace('\\', '/');
+                string path = SceneNodeWindow.ModelPathOf(dlg.FileName);
+                if (path != null)
+                    ModelFileTextBox.Text = path;
             }
         }
     }

@@ -155,15 +155,26 @@ namespace SYROFEN.Editor
             {
                 // The file must lie under the application folder. The path is kept relative to it,
                 // with forward slashes.
-                string baseFull = System.IO.Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName).TrimEnd('\\') + "\\";
-                if (!dlg.FileName.StartsWith(baseFull, StringComparison.OrdinalIgnoreCase))
-                {
-                    MessageBox.Show("The model file must be under the program's folder.", "Error", MessageBoxButton.OK, MessageBoxImage.Stop);
-                    return;
-                }
-                string path = dlg.FileName.Substring(baseFull.Length);
-                ModelFileTextBox.Text = path.Replace('\\', '/');
+                string path = ModelPathOf(dlg.FileName);
+                if (path != null)
+                    ModelFileTextBox.Text = path;
             }
+        }
+
+        /// <summary>
+        /// The model file's path relative to the program's folder, with forward slashes, or null
+        /// after an error for a file outside that folder.
+        /// </summary>
+        internal static string ModelPathOf(string fileName)
+        {
+            string baseFull = System.IO.Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName).TrimEnd('\\') + "\\";
+            if (!fileName.StartsWith(baseFull, StringComparison.OrdinalIgnoreCase))
+            {
+                MessageBox.Show("The model file must be under the program's folder.", "Error", MessageBoxButton.OK, MessageBoxImage.Stop);
+                return null;
+            }
+
+            return fileName.Substring(baseFull.Length).Replace('\\', '/');
         }
 
         /// <summary>
