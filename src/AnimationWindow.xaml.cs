@@ -15,12 +15,12 @@ namespace SYROFEN.Editor
 {
     public partial class AnimationWindow : Window
     {
+        DispatcherTimer animationTimer;
+        bool isAnimating;
         /// <summary>
         /// Working positions per node. node.Translation is never written here;
         /// ResetSceneNodePositions restores the rendered transform from it.
         /// </summary>
-        DispatcherTimer animationTimer;
-        bool isAnimating;
         Dictionary<SceneNode, Media3D.Vector3D> sceneNodes;
 
         public AnimationWindow()
